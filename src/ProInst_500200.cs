@@ -1,6 +1,5 @@
 using System;
 using SuperMap.RealEstate.Seller.Storage;
-using SuperMap.RealEstate.Seller.Storage.References;
 using SuperMap.RealEstate.Seller.Storage.Business;
 using SuperMap.RealEstate.Seller.Plugins;
 using SuperMap.RealEstate.WorkFlow.Instance.Business;
