@@ -5,7 +5,8 @@ using Xunit;
 namespace SuperMap.RealEstate.Seller.Plugins.Tests
 {
     /// <summary>
-    /// EndProcess and DeleteProcess, the lookup of a case, and the checks that the actions share.
+    /// EndProcess and DeleteProcess, the other events, the lookup of a case, and the checks that the
+    /// actions share.
     /// </summary>
     public class ProcessTests : CaseTest
     {
@@ -82,6 +83,20 @@ namespace SuperMap.RealEstate.Seller.Plugins.Tests
             StageCase();
 
             Assert.Equal("Plugins尚未配置", Assert.Throws<Exception>(() => Call(new SellerProinst(), Action, WorkFlow(999999))).Message);
+        }
+
+        [Fact]
+        public void OtherEvents_AnswerTrue()
+        {
+            SellerProinst plugin = new SellerProinst();
+            ProInst instance = WorkFlow(500100);
+
+            Assert.True(plugin.OverRuled(instance));
+            Assert.True(plugin.OverRuling(instance));
+            Assert.True(plugin.Transfered(instance));
+            Assert.True(plugin.Transferring(instance));
+            Assert.True(plugin.TurnOvered(instance));
+            Assert.True(plugin.TurnOvering(instance));
         }
 
         public static TheoryData<int, string> TypesAndMethods()

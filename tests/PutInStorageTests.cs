@@ -197,8 +197,15 @@ namespace SuperMap.RealEstate.Seller.Plugins.Tests
             SellerProinst plugin = new SellerProinst();
 
             Assert.True(plugin.PutInStorage(WorkFlow(500200)));
-            plugin.PutInStorageCommonInfo(ProInstHelper.GetPropertyProinst(WorkFlow(500200)));
+            AssertApprovalsArchivedOnce();
 
+            plugin.PutInStorageCommonInfo(ProInstHelper.GetPropertyProinst(WorkFlow(500200)));
+            AssertApprovalsArchivedOnce();
+        }
+
+        /// <summary>Both approvals of the case in storage, 9011 replaced, none doubled.</summary>
+        void AssertApprovalsArchivedOnce()
+        {
             Assert.Equal(1, Count("SELLER_STORAGE.T_APPROVED", "APPROVED_ID = @p0 AND SELLERPROINST_ID = @p1", 9011, CaseId));
             Assert.Equal(1, Count("SELLER_STORAGE.T_APPROVED", "APPROVED_ID = @p0 AND SELLERPROINST_ID = @p1", 9012, CaseId));
             Assert.Equal(2, Count("SELLER_STORAGE.T_APPROVED", "1 = 1"));
