@@ -127,10 +127,11 @@ namespace SuperMap.RealEstate.Seller.Plugins
                         }
                     }
                 }
-                // All storage prices of this commodity are copied to history again here, including
-                // ones that were not matched in the loop above.
+                // The storage prices of this commodity that were not matched in the loop above are
+                // copied to history here; the matched ones are already there.
                 WorkFlowProInst.ExecuteNonQuery("INSERT INTO SELLER_HISTORY.T_ROLEPRICE SELECT * " +
-                            "                    FROM SELLER_STORAGE.T_ROLEPRICE A WHERE SELLERCOMMODITY_ID = " + mSELLERCOMMODITY.SELLERCOMMODITY_ID.ToString());
+                            "                    FROM SELLER_STORAGE.T_ROLEPRICE A WHERE SELLERCOMMODITY_ID = " + mSELLERCOMMODITY.SELLERCOMMODITY_ID.ToString() + " AND NOT EXISTS(SELECT 1 " +
+                            "                    FROM SELLER_RUNNING.T_ROLEPRICE B WHERE B.ROLEPRICE_ID = A.ROLEPRICE_ID AND B.SELLERCOMMODITY_ID = A.SELLERCOMMODITY_ID)");
                 // Old storage prices are replaced wholesale: delete, then copy the staged running
                 // rows, so storage ends up holding exactly the staged set for this commodity.
                 WorkFlowProInst.ExecuteNonQuery("DELETE FROM SELLER_STORAGE.T_ROLEPRICE A WHERE SELLERCOMMODITY_ID = " + mSELLERCOMMODITY.SELLERCOMMODITY_ID.ToString());

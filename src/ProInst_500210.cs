@@ -152,17 +152,21 @@ namespace SuperMap.RealEstate.Seller.Plugins
                 }
 
                 // These three statements replace the commodity's stored prices in this order: keep
-                // every stored row in history, clear storage, then copy the running rows in.
-                // Inserting before the delete would remove the new prices as well.
+                // the stored rows that the loop above did not archive in history, clear storage,
+                // then copy the running rows in. Inserting before the delete would remove the new
+                // prices as well.
                 WorkFlowProInst.ExecuteNonQuery(@"INSERT INTO SELLER_HISTORY.T_ROLEPRICE SELECT * 
-                    FROM SELLER_STORAGE.T_ROLEPRICE A WHERE SELLERCOMMODITY_ID = " + __SELLERCOMMODITY.SELLERCOMMODITY_ID.ToString());
+                    FROM SELLER_STORAGE.T_ROLEPRICE A WHERE SELLERCOMMODITY_ID = " + __SELLERCOMMODITY.SELLERCOMMODITY_ID.ToString() + @" AND NOT EXISTS(SELECT 1 
+                    FROM SELLER_RUNNING.T_ROLEPRICE B WHERE B.ROLEPRICE_ID = A.ROLEPRICE_ID AND B.SELLERCOMMODITY_ID = A.SELLERCOMMODITY_ID)");
                 WorkFlowProInst.ExecuteNonQuery(@"DELETE FROM SELLER_STORAGE.T_ROLEPRICE A WHERE SELLERCOMMODITY_ID = " + __SELLERCOMMODITY.SELLERCOMMODITY_ID.ToString());
                 WorkFlowProInst.ExecuteNonQuery(@"INSERT INTO SELLER_STORAGE.T_ROLEPRICE SELECT * 
                     FROM SELLER_RUNNING.T_ROLEPRICE A WHERE SELLERCOMMODITY_ID = " + __SELLERCOMMODITY.SELLERCOMMODITY_ID.ToString());
             }
 
-            // Marks each moved commodity in storage with the current database time.
-            WorkFlowProInst.ExecuteNonQuery(@"UPDATE SELLER_STORAGE.T_SELLERCOMMODITY A SET ADDTIME = SYSDATE 
+            // Marks each moved commodity in storage with the current database time. Skipped when
+            // nothing was moved, since "IN ()" would be invalid SQL.
+            if (COMMODITY_IDs != "")
+                WorkFlowProInst.ExecuteNonQuery(@"UPDATE SELLER_STORAGE.T_SELLERCOMMODITY A SET ADDTIME = SYSDATE 
                 WHERE SELLERCOMMODITY_ID IN (" + COMMODITY_IDs + ")");
             // Keeps this process's change list in storage. The running rows are left in place
             // here.

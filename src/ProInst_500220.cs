@@ -150,9 +150,10 @@ namespace SuperMap.RealEstate.Seller.Plugins
                     }
                 }
                 
-                // Order matters: old stored prices are archived first, then deleted, then replaced
-                // by the running prices; reversing the first two would lose the old prices.
-                WorkFlowProInst.ExecuteNonQuery("INSERT INTO SELLER_HISTORY.T_ROLEPRICE SELECT * \r\n                    FROM SELLER_STORAGE.T_ROLEPRICE A WHERE SELLERCOMMODITY_ID = " + s_SELLERCOMMODITY.SELLERCOMMODITY_ID.ToString());
+                // Order matters: old stored prices that the loop above did not archive are archived
+                // first, then deleted, then replaced by the running prices; reversing the first two
+                // would lose the old prices.
+                WorkFlowProInst.ExecuteNonQuery("INSERT INTO SELLER_HISTORY.T_ROLEPRICE SELECT * \r\n                    FROM SELLER_STORAGE.T_ROLEPRICE A WHERE SELLERCOMMODITY_ID = " + s_SELLERCOMMODITY.SELLERCOMMODITY_ID.ToString() + " AND NOT EXISTS(SELECT 1 \r\n                    FROM SELLER_RUNNING.T_ROLEPRICE B WHERE B.ROLEPRICE_ID = A.ROLEPRICE_ID AND B.SELLERCOMMODITY_ID = A.SELLERCOMMODITY_ID)");
                 WorkFlowProInst.ExecuteNonQuery("DELETE FROM SELLER_STORAGE.T_ROLEPRICE A WHERE SELLERCOMMODITY_ID = " + s_SELLERCOMMODITY.SELLERCOMMODITY_ID.ToString());
                 WorkFlowProInst.ExecuteNonQuery("INSERT INTO SELLER_STORAGE.T_ROLEPRICE SELECT * \r\n                    FROM SELLER_RUNNING.T_ROLEPRICE A WHERE SELLERCOMMODITY_ID = " + s_SELLERCOMMODITY.SELLERCOMMODITY_ID.ToString());
             }

@@ -66,12 +66,14 @@ namespace SuperMap.RealEstate.Seller.Plugins
         {
             ErrorString = "";
             if (_SELLERPROINST == null) { ErrorString = "当前流程不存在"; return false; }
-            // Archive the current live versions of every staged commodity before anything in
-            // storage is touched.
+            // Archive the current live versions of the listed commodities before anything in
+            // storage is touched; those with a staged row are archived by the loop below, with
+            // their change summary.
             WorkFlowProInst.ExecuteNonQuery(@"INSERT INTO SELLER_HISTORY.T_SELLERCOMMODITY SELECT * 
                     FROM SELLER_STORAGE.T_SELLERCOMMODITY A WHERE EXISTS(SELECT 1 FROM SELLER_RUNNING.T_MODIFYFROMSTORAGE B 
                     WHERE A.SELLERCOMMODITY_ID = TO_NUMBER(B.FIELD_VALUE) AND B.TABLE_NAME = 'T_SELLERCOMMODITY' AND 
-                        B.SELLERPROINST_ID = " + _SELLERPROINST.SELLERPROINST_ID.ToString() + ")");
+                        B.SELLERPROINST_ID = " + _SELLERPROINST.SELLERPROINST_ID.ToString() + @") AND NOT EXISTS(SELECT 1 
+                    FROM SELLER_RUNNING.T_SELLERCOMMODITY C WHERE C.SELLERCOMMODITY_ID = A.SELLERCOMMODITY_ID)");
             string _ScIds = "";
             // FIELD_VALUE holds the commodity id as text, and the tracking rows tagged
             // T_SELLERCOMMODITY select which staged commodities belong to this request.
@@ -136,23 +138,27 @@ namespace SuperMap.RealEstate.Seller.Plugins
                     }
                 }
             }
-            // Live rows must be deleted before the staged rows are copied in, or the insert would
-            // duplicate them. The archive insert above must run first, because after this line the
-            // old versions are gone.
-            WorkFlowProInst.ExecuteNonQuery("DELETE FROM SELLER_STORAGE.T_SELLERCOMMODITY WHERE SELLERCOMMODITY_ID IN (" + _ScIds + ")"); //先删除
-            // Stamp the commit time on the staged rows so that the rows copied into storage carry
-            // it.
-            WorkFlowProInst.ExecuteNonQuery(@"UPDATE SELLER_RUNNING.T_SELLERCOMMODITY A SET ADDTIME = SYSDATE 
-                WHERE SELLERCOMMODITY_ID IN (" + _ScIds + ")");
-            WorkFlowProInst.ExecuteNonQuery(@"INSERT INTO SELLER_STORAGE.T_SELLERCOMMODITY SELECT * 
-                FROM SELLER_RUNNING.T_SELLERCOMMODITY A WHERE SELLERCOMMODITY_ID IN (" + _ScIds + ")");//进正式表
+            // Skipped when no commodity is staged, since "IN ()" would be invalid SQL.
+            if (_ScIds != "")
+            {
+                // Live rows must be deleted before the staged rows are copied in, or the insert
+                // would duplicate them. The archive insert above must run first, because after this
+                // line the old versions are gone.
+                WorkFlowProInst.ExecuteNonQuery("DELETE FROM SELLER_STORAGE.T_SELLERCOMMODITY WHERE SELLERCOMMODITY_ID IN (" + _ScIds + ")"); //先删除
+                // Stamp the commit time on the staged rows so that the rows copied into storage
+                // carry it.
+                WorkFlowProInst.ExecuteNonQuery(@"UPDATE SELLER_RUNNING.T_SELLERCOMMODITY A SET ADDTIME = SYSDATE 
+                    WHERE SELLERCOMMODITY_ID IN (" + _ScIds + ")");
+                WorkFlowProInst.ExecuteNonQuery(@"INSERT INTO SELLER_STORAGE.T_SELLERCOMMODITY SELECT * 
+                    FROM SELLER_RUNNING.T_SELLERCOMMODITY A WHERE SELLERCOMMODITY_ID IN (" + _ScIds + ")");//进正式表
 
-            // Multi-unit data follows the same order: archive the live rows, delete them, then
-            // insert the staged ones.
-            WorkFlowProInst.ExecuteNonQuery(@"INSERT INTO SELLER_HISTORY.T_RTCOMMODITY_MULTI SELECT * 
-                FROM SELLER_STORAGE.T_RTCOMMODITY_MULTI A WHERE SELLERCOMMODITY_ID IN (" + _ScIds + ")");
-            WorkFlowProInst.ExecuteNonQuery(@"DELETE FROM SELLER_STORAGE.T_RTCOMMODITY_MULTI A 
-                WHERE SELLERCOMMODITY_ID IN (" + _ScIds + ")");
+                // Multi-unit data follows the same order: archive the live rows, delete them, then
+                // insert the staged ones.
+                WorkFlowProInst.ExecuteNonQuery(@"INSERT INTO SELLER_HISTORY.T_RTCOMMODITY_MULTI SELECT * 
+                    FROM SELLER_STORAGE.T_RTCOMMODITY_MULTI A WHERE SELLERCOMMODITY_ID IN (" + _ScIds + ")");
+                WorkFlowProInst.ExecuteNonQuery(@"DELETE FROM SELLER_STORAGE.T_RTCOMMODITY_MULTI A 
+                    WHERE SELLERCOMMODITY_ID IN (" + _ScIds + ")");
+            }
             // Unlike the two statements above, which select by commodity id, this insert selects
             // rows by the RTCOMMODITY_MULTI_ID values recorded in the tracking table.
             WorkFlowProInst.ExecuteNonQuery(@"INSERT INTO SELLER_STORAGE.T_RTCOMMODITY_MULTI SELECT * 

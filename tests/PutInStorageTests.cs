@@ -72,7 +72,8 @@ namespace SuperMap.RealEstate.Seller.Plugins.Tests
         /// <summary>
         /// Commodity in running and storage; storage prices 9031 ("2000") and 9032 ("1000") from
         /// supplier 甲 with code C1 and amounts from 1; running prices 9031 ("2000") and 9032
-        /// ("1001") from supplier 乙 with code C2 and amounts from 11, and 9033, which storage lacks.
+        /// ("1001") from supplier 乙 with code C2 and amounts from 11, and 9033, which storage lacks;
+        /// storage's 9034 has no running price.
         /// </summary>
         void StagePriceCase(bool NewSupplierKnown = true)
         {
@@ -84,6 +85,7 @@ namespace SuperMap.RealEstate.Seller.Plugins.Tests
                 Insert("SELLER_STORAGE.T_SUPPLIER", 2, "乙");
             Price("SELLER_STORAGE", 9031, "2000", 1, "C1", 1);
             Price("SELLER_STORAGE", 9032, "1000", 1, "C1", 1);
+            Price("SELLER_STORAGE", 9034, "1000", 1, "C1", 1);
             Price("SELLER_RUNNING", 9031, "2000", 2, "C2", 11);
             Price("SELLER_RUNNING", 9032, "1001", 2, "C2", 11);
             Price("SELLER_RUNNING", 9033, "1000", 2, "C2", 11);
@@ -94,15 +96,17 @@ namespace SuperMap.RealEstate.Seller.Plugins.Tests
             Value("SELECT ROLEPRICE_DESC FROM SELLER_HISTORY.T_ROLEPRICE WHERE ROLEPRICE_ID = @p0 AND ROLEPRICE_DESC IS NOT NULL", Id);
 
         /// <summary>
-        /// Storage holds the running prices, the old ones are in history (twice: once copied one
-        /// by one, once with all of the commodity's), a new price has no history, ADDTIME is set.
+        /// Storage holds the running prices, each old one is in history once, a new price has no
+        /// history, ADDTIME is set.
         /// </summary>
         void AssertPricesReplaced()
         {
             Assert.Equal(3, Count("SELLER_STORAGE.T_ROLEPRICE", "SELLERCOMMODITY_ID = @p0", Commodity));
             Assert.Equal(3, Count("SELLER_STORAGE.T_ROLEPRICE", "SUPPLIER_ID = @p0 AND SELLTAXPRICE = @p1", 2, 12));
-            Assert.Equal(2, Count("SELLER_HISTORY.T_ROLEPRICE", "ROLEPRICE_ID = @p0 AND SELLTAXPRICE = @p1", 9031, 2));
-            Assert.Equal(2, Count("SELLER_HISTORY.T_ROLEPRICE", "ROLEPRICE_ID = @p0 AND SELLTAXPRICE = @p1", 9032, 2));
+            Assert.Equal(1, Count("SELLER_HISTORY.T_ROLEPRICE", "ROLEPRICE_ID = @p0 AND SELLTAXPRICE = @p1", 9031, 2));
+            Assert.Equal(1, Count("SELLER_HISTORY.T_ROLEPRICE", "ROLEPRICE_ID = @p0 AND SELLTAXPRICE = @p1", 9032, 2));
+            Assert.Equal(1, Count("SELLER_HISTORY.T_ROLEPRICE", "ROLEPRICE_ID = @p0 AND SELLTAXPRICE = @p1", 9034, 2));
+            Assert.Equal(3, Count("SELLER_HISTORY.T_ROLEPRICE", "SELLERCOMMODITY_ID = @p0", Commodity));
             Assert.Equal(0, Count("SELLER_HISTORY.T_ROLEPRICE", "ROLEPRICE_ID = @p0", 9033));
             AssertNow(Value("SELECT ADDTIME FROM SELLER_STORAGE.T_SELLERCOMMODITY WHERE SELLERCOMMODITY_ID = @p0", Commodity));
             Assert.Equal(1, Count("SELLER_STORAGE.T_MODIFYFROMSTORAGE", "SELLERPROINST_ID = @p0", CaseId));
@@ -152,8 +156,9 @@ namespace SuperMap.RealEstate.Seller.Plugins.Tests
         [Fact]
         public void CommodityChange_KeepsOldCommodityWithNoteAndReplacesCommodityAndMultiGoods()
         {
-            StageCase(Commodity);
+            StageCase(Commodity, 9022); // 9022: listed, in storage, not staged
             Insert("SELLER_RUNNING.T_MODIFYFROMSTORAGE", CaseId, "T_RTCOMMODITY_MULTI", "9042");
+            Insert("SELLER_STORAGE.T_SELLERCOMMODITY", 9022, 1, "另一", "6903", null, null, null, null, null);
             Insert("SELLER_STORAGE.T_SELLERCOMMODITYTYPE", 1, "饮料");
             Insert("SELLER_STORAGE.T_SELLERCOMMODITYTYPE", 2, "食品");
             Insert("SELLER_STORAGE.T_SELLERCOMMODITY", Commodity, 1, "旧名", "6901", "瓶", "500ml", "杭州", "旧版", null);
@@ -163,10 +168,11 @@ namespace SuperMap.RealEstate.Seller.Plugins.Tests
 
             Assert.True(Store(500300));
 
-            Assert.Equal(1, Count("SELLER_HISTORY.T_SELLERCOMMODITY", "SELLERCOMMODITY_ID = @p0 AND COMMODITY_DESC = @p1", Commodity, "旧版"));
+            Assert.Equal(1, Count("SELLER_HISTORY.T_SELLERCOMMODITY", "SELLERCOMMODITY_ID = @p0", Commodity));
             AssertDatedNote("商品类型由饮料变更为食品，商品名称由旧名变更为新名，商品条码由6901变更为6902，商品单位由瓶变更为箱，" +
                 "商品规格由500ml变更为550ml，商品产地由杭州变更为宁波",
-                Value("SELECT COMMODITY_DESC FROM SELLER_HISTORY.T_SELLERCOMMODITY WHERE COMMODITY_NAME = @p0 AND COMMODITY_DESC <> @p1", "旧名", "旧版"));
+                Value("SELECT COMMODITY_DESC FROM SELLER_HISTORY.T_SELLERCOMMODITY WHERE SELLERCOMMODITY_ID = @p0 AND COMMODITY_NAME = @p1", Commodity, "旧名"));
+            Assert.Equal(1, Count("SELLER_HISTORY.T_SELLERCOMMODITY", "SELLERCOMMODITY_ID = @p0", 9022));
             Assert.Equal("新名", Value("SELECT COMMODITY_NAME FROM SELLER_STORAGE.T_SELLERCOMMODITY WHERE SELLERCOMMODITY_ID = @p0", Commodity));
             AssertNow(Value("SELECT ADDTIME FROM SELLER_STORAGE.T_SELLERCOMMODITY WHERE SELLERCOMMODITY_ID = @p0", Commodity));
             Assert.Equal(1, Count("SELLER_HISTORY.T_RTCOMMODITY_MULTI", "RTCOMMODITY_MULTI_ID = @p0", 9041));
@@ -184,7 +190,23 @@ namespace SuperMap.RealEstate.Seller.Plugins.Tests
 
             Assert.True(Store(500300));
 
-            Assert.Equal(2, Count("SELLER_HISTORY.T_SELLERCOMMODITY", "SELLERCOMMODITY_ID = @p0 AND COMMODITY_DESC = @p1", Commodity, "旧版"));
+            Assert.Equal(1, Count("SELLER_HISTORY.T_SELLERCOMMODITY", "SELLERCOMMODITY_ID = @p0 AND COMMODITY_DESC = @p1", Commodity, "旧版"));
+        }
+
+        [Theory]
+        [InlineData(500210)]
+        [InlineData(500300)] // only a multi-goods row: it is stored
+        public void NoCommodityStaged_StoresTheRestOfTheCase(int Type)
+        {
+            StageCase();
+            Insert("SELLER_RUNNING.T_MODIFYFROMSTORAGE", CaseId, "T_RTCOMMODITY_MULTI", "9042");
+            Insert("SELLER_RUNNING.T_RTCOMMODITY_MULTI", 9042, Commodity);
+
+            Assert.True(Store(Type));
+
+            Assert.Equal(Type == 500300 ? 1 : 0, Count("SELLER_STORAGE.T_RTCOMMODITY_MULTI", "RTCOMMODITY_MULTI_ID = @p0", 9042));
+            Assert.Equal(1, Count("SELLER_STORAGE.T_MODIFYFROMSTORAGE", "SELLERPROINST_ID = @p0", CaseId));
+            Assert.Equal(1, Count("SELLER_STORAGE.T_SELLERPROINST", "SELLERPROINST_ID = @p0", CaseId));
         }
 
         [Fact]
